@@ -939,6 +939,8 @@ namespace ErrorReporter
       ib.AppendLine("Running Threads");
       foreach (ProcessThread thread in threads)
       {
+        // Mono lists threads it cannot describe as null entries.
+        if (thread == null) continue;
         ib.AppendLine("ThreadID: " + thread.Id);
         ib.AppendLine("Current Priority: " + thread.CurrentPriority);
         ib.AppendLine("Base Priority: " + thread.BasePriority);

@@ -189,7 +189,7 @@ namespace Weldelix.Hardware
                     // This path leaves the handle open; the next pass overwrites _deviceHandle.
                     continue;
                 }
-                if (_devAttributes.VendorID != 0x12B8)
+                if (_devAttributes.VendorID != 0x12B0)
                 {
                     _deviceHandle.Close();
                     continue;

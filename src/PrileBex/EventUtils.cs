@@ -1,0 +1,21 @@
+using System;
+using JetBrains.Annotations;
+
+namespace PrileBex
+{
+    /// <summary>
+    /// Raises events without the null check at every call site.
+    /// </summary>
+    internal static class EventUtils
+    {
+        public static void Raise<T>([CanBeNull] EventHandler<T> handler, object sender, T args) where T : EventArgs
+        {
+            if (handler != null) handler(sender, args);
+        }
+
+        public static void Raise([CanBeNull] EventHandler handler, object sender, EventArgs args)
+        {
+            if (handler != null) handler(sender, args);
+        }
+    }
+}
