@@ -44,6 +44,8 @@ namespace JalreVia
                 _ensureVisible = true;
                 EnsureVisible();
             }
+            // Under Mono the Hide in OnLoad does not last, because Show goes on to map the window.
+            else Hide();
             
             // Force closing of WinAxSun application when Weldelix is closed.
             _weldelixTimer.Tick += WeldelixTimer_Tick;

@@ -16,6 +16,11 @@ namespace PrileBex.Controls
 			obj.Increment();
 		}
 
+		~ReferenceCounter()
+		{
+			Dispose(false);
+		}
+
 		public void Dispose()
 		{
 			Dispose(true);
