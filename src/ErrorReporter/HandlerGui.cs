@@ -66,6 +66,7 @@ namespace ErrorReporter
       Controls.Add(continueButton);
       Controls.Add(exitButton);
       AcceptButton = continueButton;
+      ActiveControl = _messageTextBox;
     }
 
     /// <summary>
