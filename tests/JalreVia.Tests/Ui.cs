@@ -63,7 +63,12 @@ namespace JalreVia.Tests
             timer.Tick += (sender, e) =>
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
-                    if (form.Visible && answered.Add(form)) answer(form);
+                    if (form.Visible && answered.Add(form))
+                    {
+                        // A form the test did not expect, such as an error message, is closed.
+                        try { answer(form); }
+                        catch (Exception) { form.Close(); }
+                    }
             };
             timer.Start();
             return timer;
