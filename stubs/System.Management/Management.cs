@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Threading;
 
 namespace System.Management
@@ -85,7 +86,7 @@ namespace System.Management
 
         public PropertyDataEnumerator GetEnumerator()
         {
-            return new PropertyDataEnumerator(_properties.GetEnumerator());
+            return new PropertyDataEnumerator(_properties);
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -93,33 +94,11 @@ namespace System.Management
             return GetEnumerator();
         }
 
-        public class PropertyDataEnumerator : IEnumerator
+        public class PropertyDataEnumerator : ItemEnumerator<PropertyData>
         {
-            private Dictionary<string, object>.Enumerator _enumerator;
-
-            internal PropertyDataEnumerator(Dictionary<string, object>.Enumerator enumerator)
+            internal PropertyDataEnumerator(IEnumerable<KeyValuePair<string, object>> properties)
+                : base(properties.Select(property => new PropertyData(property.Key, property.Value)))
             {
-                _enumerator = enumerator;
-            }
-
-            public PropertyData Current
-            {
-                get { return new PropertyData(_enumerator.Current.Key, _enumerator.Current.Value); }
-            }
-
-            object IEnumerator.Current
-            {
-                get { return Current; }
-            }
-
-            public bool MoveNext()
-            {
-                return _enumerator.MoveNext();
-            }
-
-            public void Reset()
-            {
-                throw new NotSupportedException();
             }
         }
     }
@@ -135,7 +114,7 @@ namespace System.Management
 
         public ManagementObjectEnumerator GetEnumerator()
         {
-            return new ManagementObjectEnumerator(_objects.GetEnumerator());
+            return new ManagementObjectEnumerator(_objects);
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -147,39 +126,50 @@ namespace System.Management
         {
         }
 
-        public class ManagementObjectEnumerator : IEnumerator, IDisposable
+        public class ManagementObjectEnumerator : ItemEnumerator<ManagementBaseObject>
         {
-            private List<ManagementBaseObject>.Enumerator _enumerator;
-
-            internal ManagementObjectEnumerator(List<ManagementBaseObject>.Enumerator enumerator)
+            internal ManagementObjectEnumerator(IEnumerable<ManagementBaseObject> objects)
+                : base(objects)
             {
-                _enumerator = enumerator;
             }
+        }
+    }
 
-            public ManagementBaseObject Current
-            {
-                get { return _enumerator.Current; }
-            }
+    /// <summary>
+    /// The typed enumerator that both collections' enumerators are.
+    /// </summary>
+    public class ItemEnumerator<T> : IEnumerator, IDisposable
+    {
+        private readonly IEnumerator<T> _items;
 
-            object IEnumerator.Current
-            {
-                get { return Current; }
-            }
+        internal ItemEnumerator(IEnumerable<T> items)
+        {
+            _items = items.GetEnumerator();
+        }
 
-            public bool MoveNext()
-            {
-                return _enumerator.MoveNext();
-            }
+        public T Current
+        {
+            get { return _items.Current; }
+        }
 
-            public void Reset()
-            {
-                throw new NotSupportedException();
-            }
+        object IEnumerator.Current
+        {
+            get { return Current; }
+        }
 
-            public void Dispose()
-            {
-                _enumerator.Dispose();
-            }
+        public bool MoveNext()
+        {
+            return _items.MoveNext();
+        }
+
+        public void Reset()
+        {
+            _items.Reset();
+        }
+
+        public void Dispose()
+        {
+            _items.Dispose();
         }
     }
 
