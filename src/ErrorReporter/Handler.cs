@@ -421,6 +421,15 @@ namespace ErrorReporter
 
         handler.GetLogPath(GuiReference);
 
+        // The report is saved by now, so the screenshots are no longer needed.
+        if (screens != null)
+        {
+          foreach (Bitmap screen in screens)
+          {
+            screen.Dispose();
+          }
+        }
+
         if (handler.Result == HandlerResult.ExitApplication)
         {
           Application.Exit();
@@ -885,47 +894,53 @@ namespace ErrorReporter
 
       lock (_threads)
       {
-        // Suspend the registered threads and collect their state.
-        foreach (Thread thread in _threads)
+        // Only the threads suspended so far are resumed, also when reading a thread's state or
+        // stack throws.
+        var suspended = new List<Thread>();
+        try
         {
-          if (thread != Thread.CurrentThread)
+          // Suspend the registered threads and collect their state.
+          foreach (Thread thread in _threads)
           {
-            // StackTrace(Thread, bool) in .NET Framework needs the target thread suspended, so
-            // every other registered thread is paused first. The current thread is skipped because
-            // suspending itself would block here. All traces are read before any thread is
-            // resumed, and the lock keeps registrations out meanwhile.
-            thread.Suspend();
-          }
-        }
-
-        foreach (Thread thread in _threads)
-        {
-          ib.AppendLine("Thread Name: " + thread.Name);
-          ib.AppendLine("Thread ID: " + thread.ManagedThreadId);
-          ib.AppendLine("Apartment State: " + thread.GetApartmentState());
-          ib.AppendLine("Background: " + thread.IsBackground);
-          ib.AppendLine("Thread Pool: " + thread.IsThreadPoolThread);
-          ib.AppendLine("Thread Priority: " + thread.Priority);
-          ib.AppendLine("Thread State: " + thread.ThreadState);
-
-          var trace = new StackTrace(thread, true);
-
-          StackFrame[] frames = trace.GetFrames();
-
-          if (frames != null)
-          {
-            foreach (StackFrame sf in frames)
+            if (thread != Thread.CurrentThread)
             {
-              ib.Append(sf.ToString());
+              // StackTrace(Thread, bool) in .NET Framework needs the target thread suspended,
+              // so every other registered thread is paused first. The current thread is skipped
+              // because suspending itself would block here. All traces are read before any
+              // thread is resumed, and the lock keeps registrations out meanwhile.
+              thread.Suspend();
+              suspended.Add(thread);
             }
           }
 
-          ib.AppendLine();
-        }
+          foreach (Thread thread in _threads)
+          {
+            ib.AppendLine("Thread Name: " + thread.Name);
+            ib.AppendLine("Thread ID: " + thread.ManagedThreadId);
+            ib.AppendLine("Apartment State: " + thread.GetApartmentState());
+            ib.AppendLine("Background: " + thread.IsBackground);
+            ib.AppendLine("Thread Pool: " + thread.IsThreadPoolThread);
+            ib.AppendLine("Thread Priority: " + thread.Priority);
+            ib.AppendLine("Thread State: " + thread.ThreadState);
 
-        foreach (Thread thread in _threads)
+            var trace = new StackTrace(thread, true);
+
+            StackFrame[] frames = trace.GetFrames();
+
+            if (frames != null)
+            {
+              foreach (StackFrame sf in frames)
+              {
+                ib.Append(sf.ToString());
+              }
+            }
+
+            ib.AppendLine();
+          }
+        }
+        finally
         {
-          if (thread != Thread.CurrentThread)
+          foreach (Thread thread in suspended)
           {
             thread.Resume();
           }
@@ -1061,45 +1076,49 @@ namespace ErrorReporter
       // the file.
       try
       {
-        var searcher = new ManagementObjectSearcher("select * from " + type);
-
-        ManagementObjectCollection collection = searcher.Get();
-
-        foreach (ManagementObject item in collection)
+        using (var searcher = new ManagementObjectSearcher("select * from " + type))
+        using (ManagementObjectCollection collection = searcher.Get())
         {
-          foreach (PropertyData propertyData in item.Properties)
+          foreach (ManagementObject item in collection)
           {
-            writer.Write(propertyData.Name + ": ");
-
-            if (propertyData.Value == null)
+            // The item is disposed also when reading one of its properties throws.
+            try
             {
-              writer.WriteLine("NULL");
-            }
-            else if (propertyData.IsArray)
-            {
-              var array = (Array)propertyData.Value;
-              // Array values are joined with commas: {1, 2, 3} is written as "1, 2, 3".
-              for (int i = 0; i < array.Length; i++)
+              foreach (PropertyData propertyData in item.Properties)
               {
-                writer.Write(array.GetValue(i));
+                writer.Write(propertyData.Name + ": ");
 
-                if ((array.Length - 1) != i)
+                if (propertyData.Value == null)
                 {
-                  writer.Write(", ");
+                  writer.WriteLine("NULL");
+                }
+                else if (propertyData.IsArray)
+                {
+                  var array = (Array)propertyData.Value;
+                  // Array values are joined with commas: {1, 2, 3} is written as "1, 2, 3".
+                  for (int i = 0; i < array.Length; i++)
+                  {
+                    writer.Write(array.GetValue(i));
+
+                    if ((array.Length - 1) != i)
+                    {
+                      writer.Write(", ");
+                    }
+                  }
+                  writer.WriteLine();
+                }
+                else
+                {
+                  writer.WriteLine(propertyData.Value);
                 }
               }
-              writer.WriteLine();
             }
-            else
+            finally
             {
-              writer.WriteLine(propertyData.Value);
+              item.Dispose();
             }
           }
-
-          item.Dispose();
         }
-
-        searcher.Dispose();
       }
       catch
       {
@@ -1167,14 +1186,16 @@ namespace ErrorReporter
         screen.Bounds.Height,
         PixelFormat.Format32bppArgb);
 
-      Graphics memoryGraphics = Graphics.FromImage(memoryImage);
-      memoryGraphics.CopyFromScreen(
-        screen.Bounds.X,
-        screen.Bounds.Y,
-        0,
-        0,
-        screen.Bounds.Size,
-        CopyPixelOperation.SourceCopy);
+      using (Graphics memoryGraphics = Graphics.FromImage(memoryImage))
+      {
+        memoryGraphics.CopyFromScreen(
+          screen.Bounds.X,
+          screen.Bounds.Y,
+          0,
+          0,
+          screen.Bounds.Size,
+          CopyPixelOperation.SourceCopy);
+      }
 
       return memoryImage;
     }

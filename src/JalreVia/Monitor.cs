@@ -129,12 +129,20 @@ namespace JalreVia
             {
                 // Any process named Weldelix counts, matched by name without its extension.
                 Process[] processes = Process.GetProcessesByName("Weldelix");
+                foreach (Process process in processes)
+                    process.Dispose();
                 return (processes.Length > 0);
             }
         }
 
         private void MonitorControl_SunsetStatusChanged(object sender, [NotNull] SunsetStatusEventArgs e)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new System.EventHandler<SunsetStatusEventArgs>(MonitorControl_SunsetStatusChanged), sender, e);
+                return;
+            }
+
             if (e.SunsetStatus == WeldelixUSB.SunsetStatusCode.Demo)
             {
                 ShowToolbarIcon();

@@ -22,7 +22,15 @@ namespace Monitor_Control
             if (disposing && (components != null))
                 components.Dispose();
             if (disposing)
+            {
                 _events.Dispose();
+                // The static event would keep the control alive; the unit and both timers are
+                // released with it.
+                Microsoft.Win32.SystemEvents.TimeChanged -= SystemEvents_TimeChanged;
+                Disconnect();
+                _dateTimer.Dispose();
+                _priorityTimer.Dispose();
+            }
             base.Dispose(disposing);
         }
 

@@ -63,6 +63,8 @@ namespace Monitor_Control
         /// </summary>
         internal void Stop()
         {
+            // Nothing to stop when Start never created the watcher.
+            if (_watcher == null) return;
             _watcher.Stop();
             _watcher.EventArrived -= Usb_EventArrived;
             _watcher.Dispose();
@@ -125,7 +127,7 @@ namespace Monitor_Control
         /// </param>
         protected virtual void Dispose(bool disposing)
         {
-            if (disposing) _watcher.Dispose();
+            if (disposing && _watcher != null) _watcher.Dispose();
         }
         #endregion
     }

@@ -47,7 +47,8 @@ namespace PrileBex.Collections
                newBuffer[i] = PopHead();
 
             _head = minCount - 1;
-            _tail = 0;
+            // An empty buffer keeps both indices at -1.
+            _tail = minCount > 0 ? 0 : -1;
             _buffer = newBuffer;
          }
       }
@@ -85,7 +86,7 @@ namespace PrileBex.Collections
       {
          get
          {
-            if (index < 0 || _head < 0)
+            if (index < 0 || _head < 0 || index >= Count)
                throw new ArgumentOutOfRangeException("index");
 
             // Logical index 0 is the oldest item at _tail, so the physical slot is _tail + index,
@@ -103,7 +104,7 @@ namespace PrileBex.Collections
 
          set
          {
-            if (index < 0)
+            if (index < 0 || index >= Count)
                throw new ArgumentOutOfRangeException("index");
 
             index += _tail;

@@ -60,6 +60,7 @@ namespace PrileBex.Controls
             // Counts trailing spaces, so a prefix such as "Path: " pushes the text past its space.
             format.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
             SizeF size = e.Graphics.MeasureString(Prefix, Font, Width, format);
+            format.Dispose();
 
             format = new StringFormat();
             // The middle of the path is replaced with an ellipsis so both ends stay visible.
@@ -70,6 +71,8 @@ namespace PrileBex.Controls
 
             // draw the text
             e.Graphics.DrawString(Text, Font, brush, rect, format);
+            format.Dispose();
+            brush.Dispose();
         }
     }
 }

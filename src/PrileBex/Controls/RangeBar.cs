@@ -324,8 +324,9 @@ namespace PrileBex.Controls
 
 		public void SetRangeLimit(int left, int right)
 		{
-			// Minimum is applied first, so the marks are clamped to the new Minimum and the old
-			// Maximum before the new Maximum is applied.
+			// The new Maximum is stored before Minimum is applied, so the marks are clamped to the
+			// new bounds, even to a range that lies wholly above the old Maximum.
+			_maximum = right;
 			Minimum = left;
 			Maximum = right;
 		}
@@ -378,11 +379,15 @@ namespace PrileBex.Controls
                 }
 
                 DrawHighlights(e.Graphics, mark, brushInner,  barYOffset);
+                brushInner.Dispose();
 			}
             foreach (Mark mark in _marks)
             {
                 PaintMark(e.Graphics, mark);
             }
+            penShadowDark.Dispose();
+            brushShadowLight.Dispose();
+            brushShadowDark.Dispose();
         }
 
         protected override void OnMouseDown( MouseEventArgs e )
@@ -492,9 +497,11 @@ namespace PrileBex.Controls
         #region Helper Methods
         private static RectangleF GetBoundingRectangle( Point[] points )
 		{
-			GraphicsPath p = new GraphicsPath();
-			p.AddLines( points );
-			return p.GetBounds();
+			using (GraphicsPath p = new GraphicsPath())
+			{
+				p.AddLines( points );
+				return p.GetBounds();
+			}
 		}
 
 
@@ -678,7 +685,7 @@ namespace PrileBex.Controls
             {
                 int barYOffset = GetBarYOffset(h, w);
                 int tickYOffset, tickYOffset2;
-                GetTickOffsetHorizontal(barYOffset, out tickYOffset, out tickYOffset2);
+                GetTickOffsetVertical(barYOffset, out tickYOffset, out tickYOffset2);
                 // This centres the triangles across the bar, whose centre is at barYOffset -
                 // barHeight / 2.
                 int YOffset = barYOffset - _barHeight / 2 - _markHeight / 2;

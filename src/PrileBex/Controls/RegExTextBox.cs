@@ -99,7 +99,7 @@ namespace PrileBex.Controls
             {
                 if (!String.IsNullOrEmpty(validChars))
                 {
-                    string val = value;
+                    string val = value ?? String.Empty;
                     foreach (char character in val)
                     {
                         // Each character is tested on its own against a one-character class, so a
@@ -146,9 +146,17 @@ namespace PrileBex.Controls
         {
             var keyChar = e.KeyChar;
             var ch = keyChar.ToString();
+            // Tab, taken as an input key above, moves the focus on to the next control.
+            if (keyChar == '\t')
+            {
+                e.Handled = true;
+                Parent.SelectNextControl(this, true, true, true, true);
+                return;
+            }
             // A rejected key is replaced with NUL instead of being passed on with its own
-            // character.
-            if (!Regex.IsMatch(ch, validChars))
+            // character. Control characters, such as Ctrl+C, Ctrl+V and Ctrl+A, pass, and so does
+            // every key while no valid characters are set.
+            if (!Char.IsControl(keyChar) && !String.IsNullOrEmpty(validChars) && !Regex.IsMatch(ch, validChars))
                 e.KeyChar = '\0';
         }
     }

@@ -70,6 +70,9 @@ namespace PrileBex.Controls
                 pe.Graphics.DrawString(
                     Text, Font, brushFore, 0, 0, StringFormat.GenericTypographic);
             }
+            p.Dispose();
+            brush.Dispose();
+            brushFore.Dispose();
         }
         /// <summary>
         /// Returns the size of a rectangular area into which this control is fitted.
@@ -81,11 +84,13 @@ namespace PrileBex.Controls
         public override Size GetPreferredSize(Size proposedSize)
         {
             // Reading Handle creates the window if it does not exist yet.
-            Graphics g = Graphics.FromHwnd(Handle);
-            SizeF theSizeOfString = g.MeasureString(Text, Font, new Point(0, 0), StringFormat.GenericTypographic);
-            // Width and height are swapped because the text is drawn rotated. For example, a
-            // string of 60×14 with no padding gives Size(14, 60).
-            return new Size((int)theSizeOfString.Height + Padding.Right, (int)theSizeOfString.Width + Padding.Top);
+            using (Graphics g = Graphics.FromHwnd(Handle))
+            {
+                SizeF theSizeOfString = g.MeasureString(Text, Font, new Point(0, 0), StringFormat.GenericTypographic);
+                // Width and height are swapped because the text is drawn rotated. For example, a
+                // string of 60×14 with no padding gives Size(14, 60).
+                return new Size((int)theSizeOfString.Height + Padding.Right, (int)theSizeOfString.Width + Padding.Top);
+            }
         }
         /// <summary>
         /// Gets or sets the text of the label, resizing the control when AutoSize is set

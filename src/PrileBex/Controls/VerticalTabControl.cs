@@ -111,14 +111,16 @@ namespace PrileBex.Controls
         protected override void OnDrawItem(DrawItemEventArgs e)
         {
             // Clears the tab area to BackColor first so the earlier text does not show through.
-            e.Graphics.FillRectangle(new SolidBrush(BackColor), e.Bounds);
+            using (var brush = new SolidBrush(BackColor))
+                e.Graphics.FillRectangle(brush, e.Bounds);
 
             int idx = e.Index;
             // The text starts at the left edge of the tab and is centred vertically.
-            var sf = new StringFormat {Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center};
-
-            // The text is drawn in black whatever ForeColor is set to.
-            e.Graphics.DrawString(TabPages[idx].Text, e.Font, Brushes.Black, e.Bounds, sf);
+            using (var sf = new StringFormat {Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center})
+            {
+                // The text is drawn in black whatever ForeColor is set to.
+                e.Graphics.DrawString(TabPages[idx].Text, e.Font, Brushes.Black, e.Bounds, sf);
+            }
         }
         /// <summary>
         /// Makes the vertical tab.
@@ -132,17 +134,18 @@ namespace PrileBex.Controls
             var maxwidth = 0;
 
             // use a copy of the System.Drawing library Graphics functions for the form now
-            Graphics gfx = CreateGraphics();
-
-            // go through the TabPages collection on this control 
-            foreach (TabPage page in TabPages)
+            using (Graphics gfx = CreateGraphics())
             {
-                // measure the initial size of the text in the Font used for this control
-                // even if it is default font it has a font defined in the form.
-                var oneLineSizeF = gfx.MeasureString(page.Text, Font);
-                // Truncates to whole pixels; the +3 below gives a little slack.
-                var oneLineWidth = (int)oneLineSizeF.Width;
-                maxwidth = Math.Max(oneLineWidth, maxwidth);
+                // go through the TabPages collection on this control 
+                foreach (TabPage page in TabPages)
+                {
+                    // measure the initial size of the text in the Font used for this control
+                    // even if it is default font it has a font defined in the form.
+                    var oneLineSizeF = gfx.MeasureString(page.Text, Font);
+                    // Truncates to whole pixels; the +3 below gives a little slack.
+                    var oneLineWidth = (int)oneLineSizeF.Width;
+                    maxwidth = Math.Max(oneLineWidth, maxwidth);
+                }
             }
 
             // set the inherited ItemSize of tab control from the largest width tab text found.

@@ -53,10 +53,13 @@ namespace PrileBex.Inline
 
         /// <summary>
         /// Scales value into [0.1, 1), rounds to the requested digits and scales back; 1234 with 2
-        /// figures gives 1000 * 1.23 = 1230. Zero makes Log10 return negative infinity.
+        /// figures gives 1000 * 1.23 = 1230. Zero, which has no significant figures to scale,
+        /// gives 0.
         /// </summary>
         public static decimal SigFigs(decimal value, int figures)
         {
+            if (value == 0)
+                return 0;
             var exp = Math.Floor(Math.Log10(Math.Abs((double)value))) + 1;
             decimal ex = (decimal)Math.Pow(10, exp);
             return ex * Math.Round(value / ex, figures);
@@ -64,6 +67,8 @@ namespace PrileBex.Inline
 
         public static double SigFigs(double value, int figures)
         {
+            if (value == 0)
+                return 0;
             var exp = Math.Floor(Math.Log10(Math.Abs(value))) + 1;
             var ex = Math.Pow(10, exp);
             return ex * Round(value / ex, figures);

@@ -186,7 +186,7 @@ namespace Weldelix.Hardware
 
                 if (!NativeMethods.GetAttributes(_deviceHandle, ref _devAttributes))
                 {
-                    // This path leaves the handle open; the next pass overwrites _deviceHandle.
+                    _deviceHandle.Close();
                     continue;
                 }
                 if (_devAttributes.VendorID != 0x12B0)
@@ -386,7 +386,10 @@ namespace Weldelix.Hardware
                 if (!success)
                 {
                     // On a failed read it reconnects and then still parses the current buffer.
-                    Connect(_maxNumberReports);
+                    // The old handles are closed once the new ones are open.
+                    SafeFileHandle[] oldHandles = { _deviceHandle, _readHandle, _writeHandle };
+                    if (Connect(_maxNumberReports))
+                        foreach (SafeFileHandle handle in oldHandles) handle.Close();
                 }
 
                 var response = (Responses)inputReportBuffer[1];
@@ -463,10 +466,11 @@ namespace Weldelix.Hardware
                 // serial number.
                 var args = new EventArgs<uint>(ConversionUtils.ToUInt32(inputReportBuffer, Endian.LittleEndian, 3) & 0x00FFFFFF);
 
-                // BeginInvoke runs handlers on the thread pool, not on the acquisition thread;
-                // with several subscribers it throws, because delegates with more than one target
-                // cannot be invoked asynchronously.
-                SerialNumber.BeginInvoke(this, args, null, null);
+                // BeginInvoke runs handlers on the thread pool, not on the acquisition thread. A
+                // delegate with more than one target cannot be invoked asynchronously, so each
+                // handler is begun on its own.
+                foreach (EventHandler<EventArgs<uint>> handler in SerialNumber.GetInvocationList())
+                    handler.BeginInvoke(this, args, null, null);
             }
         }
 
@@ -479,7 +483,8 @@ namespace Weldelix.Hardware
                 // read buffer.
                 Array.Copy(inputReportBuffer, 3, licenseKey, 0, 8);
                 
-                LicenseKey.BeginInvoke(this, new EventArgs<byte[]>(licenseKey), null, null);
+                foreach (EventHandler<EventArgs<byte[]>> handler in LicenseKey.GetInvocationList())
+                    handler.BeginInvoke(this, new EventArgs<byte[]>(licenseKey), null, null);
             }
         }
 
@@ -487,7 +492,8 @@ namespace Weldelix.Hardware
         private void OnExpirationDate(byte[] inputReportBuffer)
         {
             if (ExpirationDate != null)
-                ExpirationDate.BeginInvoke(this, new EventArgs<ushort>(ConversionUtils.ToUInt16(inputReportBuffer, Endian.LittleEndian, 3)), null, null);
+                foreach (EventHandler<EventArgs<ushort>> handler in ExpirationDate.GetInvocationList())
+                    handler.BeginInvoke(this, new EventArgs<ushort>(ConversionUtils.ToUInt16(inputReportBuffer, Endian.LittleEndian, 3)), null, null);
         }
 
         private void OnSunsetStatus(IList<byte> inputReportBuffer)
@@ -495,19 +501,22 @@ namespace Weldelix.Hardware
             if (inputReportBuffer == null) throw new ArgumentNullException("inputReportBuffer");
 
             if (SunsetStatus != null)
-                SunsetStatus.BeginInvoke(this, new SunsetStatusEventArgs((SunsetStatusCode)inputReportBuffer[3], (ushort)(inputReportBuffer[4] | inputReportBuffer[5] << 8)), null, null);
+                foreach (EventHandler<SunsetStatusEventArgs> handler in SunsetStatus.GetInvocationList())
+                    handler.BeginInvoke(this, new SunsetStatusEventArgs((SunsetStatusCode)inputReportBuffer[3], (ushort)(inputReportBuffer[4] | inputReportBuffer[5] << 8)), null, null);
         }
 
         private void OnNumberChannels(IList<byte> inputReportBuffer)
         {
             if (NumberChannels != null)
-                NumberChannels.BeginInvoke(this, new EventArgs<byte>(inputReportBuffer[3]), null, null);
+                foreach (EventHandler<EventArgs<byte>> handler in NumberChannels.GetInvocationList())
+                    handler.BeginInvoke(this, new EventArgs<byte>(inputReportBuffer[3]), null, null);
         }
 
         private void OnBadLicenseKey(IList<byte> inputReportBuffer)
         {
             if (BadLicenseKey != null)
-                BadLicenseKey.BeginInvoke(this, new EventArgs<byte>(inputReportBuffer[3]), null, null);
+                foreach (EventHandler<EventArgs<byte>> handler in BadLicenseKey.GetInvocationList())
+                    handler.BeginInvoke(this, new EventArgs<byte>(inputReportBuffer[3]), null, null);
         }
         /// <summary>
         /// Writes synchronously on the non-overlapped write handle.
