@@ -128,6 +128,13 @@ namespace JalreVia.Tests
             bar.SetRangeMinimumValue(2, 9);
             Assert.Equal(10, bar.GetRangeMaximumValue(2));
             Assert.Equal(8, bar.GetRangeMinimumValue(2));
+
+            // Limits wholly above the old Maximum take the marks along.
+            var moved = new RangeBar();
+            moved.SetRangeLimit(20, 30);
+            Assert.Equal(30, moved.Maximum);
+            Assert.Equal(new[] { 20.0, 20, 21, 21 }, new[] { moved.GetRangeMinimumValue(0), moved.GetRangeMaximumValue(0),
+                                                        moved.GetRangeMinimumValue(1), moved.GetRangeMaximumValue(1) });
         }
 
         [Fact]
@@ -252,6 +259,16 @@ namespace JalreVia.Tests
                 box.ValidCharacters = "a-c";
                 Assert.Equal("a-c", box.ValidCharacters);
                 Assert.Equal('\0', box.Press('d'));
+
+                // Control keys such as Ctrl+C pass, Tab moves on, and no set lets every key pass.
+                Assert.Equal('\x03', box.Press('\x03'));
+                var next = new TextBox();
+                box.Parent.Controls.Add(next);
+                box.Focus();
+                box.Press('\t');
+                Assert.Same(next, box.FindForm().ActiveControl);
+                box.ValidCharacters = null;
+                Assert.Equal('!', box.Press('!'));
             });
         }
 

@@ -193,6 +193,34 @@ namespace JalreVia.Tests
         }
 
         [Fact]
+        public void AReportThatFailsResumesTheThreadsItSuspended()
+        {
+            int steps = 0;
+            var worker = new Thread(() =>
+            {
+                Handler.RegisterThread("worker");
+                while (true)
+                {
+                    Interlocked.Increment(ref steps);
+                    Thread.Sleep(1);
+                }
+            }) { IsBackground = true };
+            worker.Start();
+            try
+            {
+                Assert.True(SpinWait.SpinUntil(() => steps > 0, 2000));
+                // Mono cannot take the stack of another thread, so the report fails there.
+                Assert.ThrowsAny<Exception>(() => Ui.Run(() => SaveManually(NewReport("failed"))));
+                int before = steps;
+                Assert.True(SpinWait.SpinUntil(() => steps > before, 2000));
+            }
+            finally
+            {
+                ForgetRegisteredThreads();
+            }
+        }
+
+        [Fact]
         public void AManualReportHasNoExceptionAndNoScreenshot()
         {
             string report = NewReport("manual");

@@ -99,6 +99,46 @@ namespace JalreVia.Tests
                 Assert.Equal("Status: License Expired, 02" + UnitFile.Today.ToString("X4") + UnitFile.Today.ToString("X4"),
                              Text(control, "statusLabel"));
                 Assert.NotNull(Ui.Field<NotifyIcon>(monitor, "_notifyIcon"));
+
+                // A status that arrives on another thread is shown on the window's own.
+                monitor.Hide();
+                bool checking = Control.CheckForIllegalCrossThreadCalls;
+                Control.CheckForIllegalCrossThreadCalls = true;
+                Exception error = null;
+                var worker = new System.Threading.Thread(() =>
+                {
+                    try { Ui.Call(monitor, "MonitorControl_SunsetStatusChanged", control, new SunsetStatusEventArgs(WeldelixUSB.SunsetStatusCode.TimeLate, 0)); }
+                    catch (Exception e) { error = e; }
+                });
+                try
+                {
+                    worker.Start();
+                    Assert.True(Ui.WaitFor(() => !worker.IsAlive));
+                }
+                finally
+                {
+                    Control.CheckForIllegalCrossThreadCalls = checking;
+                }
+                Assert.Null(error);
+                Assert.True(monitor.Visible);
+            });
+        }
+
+        [Fact]
+        public void DisposingTheWindowReleasesTheUnitAndItsTimers()
+        {
+            new MonitorControl().Dispose();
+            Ui.Run(() =>
+            {
+                var monitor = new Monitor(new string[0]);
+                var control = Ui.Field<MonitorControl>(monitor, "monitorControl");
+                Ui.Field<Timer>(monitor, "_weldelixTimer").Stop();
+                Assert.True(Connected(control));
+                var reader = Ui.Field<PrileBex.Threading.TypeSafeThread>(Ui.Field<WeldelixUSB>(control, "_usb"), "_dataAcquisitionThread");
+                var dateTimer = Ui.Field<System.Timers.Timer>(control, "_dateTimer");
+                monitor.Dispose();
+                Assert.False(dateTimer.Enabled);
+                Assert.True(Ui.WaitFor(() => !reader.IsAlive));
             });
         }
 

@@ -74,6 +74,15 @@ namespace JalreVia.Tests
             Assert.Equal(new[] { 5, 6 }, buffer);
             buffer.Clear();
             Assert.Throws<InvalidOperationException>(() => buffer.PopHead());
+
+            // Only indices below Count are items, also with spare capacity or none at all.
+            Assert.Throws<ArgumentOutOfRangeException>(() => buffer[0] = 1);
+            buffer.PushHead(1);
+            Assert.Throws<ArgumentOutOfRangeException>(() => buffer[1]);
+            Assert.Throws<ArgumentOutOfRangeException>(() => buffer[1] = 2);
+            buffer.PopHead();
+            buffer.Capacity = 3;
+            Assert.Throws<InvalidOperationException>(() => buffer.PopTail());
         }
 
         [Fact]
@@ -138,6 +147,8 @@ namespace JalreVia.Tests
             Assert.Equal(1230, MathHelper.SigFigs(1234.0, 3), 9);
             Assert.Equal(1230m, MC_Math.SigFigs(1234m, 3));
             Assert.Equal(0, MathHelper.SigFigs(0.0, 2));
+            Assert.Equal(0, MC_Math.SigFigs(0.0, 2));
+            Assert.Equal(0m, MC_Math.SigFigs(0m, 2));
             Assert.Equal(0x80000001u, MathHelper.RotateRight(3u, 1));
             Assert.Equal(3u, MathHelper.RotateLeft(0x80000001u, 1));
             Assert.Equal(1ul << 63, MathHelper.RotateRight(1ul, 1));

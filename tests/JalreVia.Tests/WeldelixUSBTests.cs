@@ -49,7 +49,11 @@ namespace JalreVia.Tests
                 usb.StartAcquireData(0);
                 try
                 {
+                    // Every one of several handlers is called.
+                    var second = new ManualResetEvent(false);
+                    usb.SerialNumber += (sender, e) => second.Set();
                     Assert.Equal(0x123456u, Await<EventArgs<uint>>(h => usb.SerialNumber += h, () => Send(usb, 7)).Args);
+                    Assert.True(second.WaitOne(3000));
                     Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, Await<EventArgs<byte[]>>(h => usb.LicenseKey += h, () => Send(usb, 8)).Args);
                     Assert.Equal(6100, Await<EventArgs<ushort>>(h => usb.ExpirationDate += h, () => Send(usb, 9)).Args);
                     Assert.Equal(5, Await<EventArgs<byte>>(h => usb.NumberChannels += h, () => Send(usb, 12)).Args);
