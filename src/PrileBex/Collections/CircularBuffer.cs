@@ -86,18 +86,14 @@ namespace PrileBex.Collections
       {
          get
          {
-            if (index < 0 || _head < 0 || index >= Count)
+            if (index < 0 || index >= Count)
                throw new ArgumentOutOfRangeException("index");
 
             // Logical index 0 is the oldest item at _tail, so the physical slot is _tail + index,
             // wrapped once.
             index += _tail;
             if (index >= _buffer.Length)
-            {
                index -= _buffer.Length;
-               if (index > _head)
-                  throw new ArgumentOutOfRangeException("index");
-            }
 
             return _buffer[index];
          }
@@ -109,11 +105,7 @@ namespace PrileBex.Collections
 
             index += _tail;
             if (index >= _buffer.Length)
-            {
                index -= _buffer.Length;
-               if (index > _head)
-                  throw new ArgumentOutOfRangeException("index");
-            }
 
             _buffer[index] = value;
          }

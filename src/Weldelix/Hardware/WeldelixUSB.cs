@@ -466,11 +466,8 @@ namespace Weldelix.Hardware
                 // serial number.
                 var args = new EventArgs<uint>(ConversionUtils.ToUInt32(inputReportBuffer, Endian.LittleEndian, 3) & 0x00FFFFFF);
 
-                // BeginInvoke runs handlers on the thread pool, not on the acquisition thread. A
-                // delegate with more than one target cannot be invoked asynchronously, so each
-                // handler is begun on its own.
-                foreach (EventHandler<EventArgs<uint>> handler in SerialNumber.GetInvocationList())
-                    handler.BeginInvoke(this, args, null, null);
+                // The handlers run on the thread pool, not on the acquisition thread.
+                EventUtils.BeginRaise(SerialNumber, this, args);
             }
         }
 
@@ -483,8 +480,7 @@ namespace Weldelix.Hardware
                 // read buffer.
                 Array.Copy(inputReportBuffer, 3, licenseKey, 0, 8);
                 
-                foreach (EventHandler<EventArgs<byte[]>> handler in LicenseKey.GetInvocationList())
-                    handler.BeginInvoke(this, new EventArgs<byte[]>(licenseKey), null, null);
+                EventUtils.BeginRaise(LicenseKey, this, new EventArgs<byte[]>(licenseKey));
             }
         }
 
@@ -492,8 +488,7 @@ namespace Weldelix.Hardware
         private void OnExpirationDate(byte[] inputReportBuffer)
         {
             if (ExpirationDate != null)
-                foreach (EventHandler<EventArgs<ushort>> handler in ExpirationDate.GetInvocationList())
-                    handler.BeginInvoke(this, new EventArgs<ushort>(ConversionUtils.ToUInt16(inputReportBuffer, Endian.LittleEndian, 3)), null, null);
+                EventUtils.BeginRaise(ExpirationDate, this, new EventArgs<ushort>(ConversionUtils.ToUInt16(inputReportBuffer, Endian.LittleEndian, 3)));
         }
 
         private void OnSunsetStatus(IList<byte> inputReportBuffer)
@@ -501,22 +496,19 @@ namespace Weldelix.Hardware
             if (inputReportBuffer == null) throw new ArgumentNullException("inputReportBuffer");
 
             if (SunsetStatus != null)
-                foreach (EventHandler<SunsetStatusEventArgs> handler in SunsetStatus.GetInvocationList())
-                    handler.BeginInvoke(this, new SunsetStatusEventArgs((SunsetStatusCode)inputReportBuffer[3], (ushort)(inputReportBuffer[4] | inputReportBuffer[5] << 8)), null, null);
+                EventUtils.BeginRaise(SunsetStatus, this, new SunsetStatusEventArgs((SunsetStatusCode)inputReportBuffer[3], (ushort)(inputReportBuffer[4] | inputReportBuffer[5] << 8)));
         }
 
         private void OnNumberChannels(IList<byte> inputReportBuffer)
         {
             if (NumberChannels != null)
-                foreach (EventHandler<EventArgs<byte>> handler in NumberChannels.GetInvocationList())
-                    handler.BeginInvoke(this, new EventArgs<byte>(inputReportBuffer[3]), null, null);
+                EventUtils.BeginRaise(NumberChannels, this, new EventArgs<byte>(inputReportBuffer[3]));
         }
 
         private void OnBadLicenseKey(IList<byte> inputReportBuffer)
         {
             if (BadLicenseKey != null)
-                foreach (EventHandler<EventArgs<byte>> handler in BadLicenseKey.GetInvocationList())
-                    handler.BeginInvoke(this, new EventArgs<byte>(inputReportBuffer[3]), null, null);
+                EventUtils.BeginRaise(BadLicenseKey, this, new EventArgs<byte>(inputReportBuffer[3]));
         }
         /// <summary>
         /// Writes synchronously on the non-overlapped write handle.
