@@ -69,7 +69,7 @@ namespace ErrorReporter
     private static readonly List<LogData> _severeLogData = new List<LogData>();
 
     [CanBeNull]
-    private static Form _guiReferance;
+    private static Form _guiReference;
 
     [NotNull]
     private static readonly List<ApplicationLogEventHandler> _appLogDelegates = new List<ApplicationLogEventHandler>();
@@ -224,13 +224,13 @@ namespace ErrorReporter
     {
       get
       {
-        return _guiReferance;
+        return _guiReference;
       }
 
       [UsedImplicitly]
       set
       {
-        _guiReferance = value;
+        _guiReference = value;
       }
     }
 
@@ -376,10 +376,10 @@ namespace ErrorReporter
       if (ex is OutOfMemoryException)
       {
         // Avoid a second out of memory exception.
-        if (_guiReferance != null)
+        if (_guiReference != null)
         {
-          _guiReferance.Close();
-          _guiReferance.Dispose();
+          _guiReference.Close();
+          _guiReference.Dispose();
         }
 
         GC.Collect();
@@ -529,8 +529,7 @@ namespace ErrorReporter
     [UsedImplicitly]
     public static void RegisterThread()
     {
-      Thread thread = Thread.CurrentThread;
-      RegisterThread(thread);
+      RegisterThread(Thread.CurrentThread);
     }
 
     public static void RegisterThread([NotNull] Thread thread, [NotNull] string name)
@@ -855,17 +854,17 @@ namespace ErrorReporter
         // 1) Merge severe and normal log entries.
         // 2) Sort after timestamp.
         // 3) Write log entries to file.
-        var severeLog = new List<LogData>(_logData);
+        var entries = new List<LogData>(_logData);
         // Severe entries are merged with the bounded queue, so they appear even after the queue
         // has dropped older normal entries.
         foreach (LogData data in _severeLogData)
         {
-          severeLog.Add(data);
+          entries.Add(data);
         }
 
-        severeLog.Sort();
+        entries.Sort();
 
-        foreach (LogData data in severeLog)
+        foreach (LogData data in entries)
         {
           writer.WriteLine(data.ToString());
         }
@@ -890,7 +889,7 @@ namespace ErrorReporter
     [NotNull]
     private static StringBuilder CollectThreadInfo()
     {
-      var ib = new StringBuilder();
+      var threadInfo = new StringBuilder();
 
       lock (_threads)
       {
@@ -915,13 +914,13 @@ namespace ErrorReporter
 
           foreach (Thread thread in _threads)
           {
-            ib.AppendLine("Thread Name: " + thread.Name);
-            ib.AppendLine("Thread ID: " + thread.ManagedThreadId);
-            ib.AppendLine("Apartment State: " + thread.GetApartmentState());
-            ib.AppendLine("Background: " + thread.IsBackground);
-            ib.AppendLine("Thread Pool: " + thread.IsThreadPoolThread);
-            ib.AppendLine("Thread Priority: " + thread.Priority);
-            ib.AppendLine("Thread State: " + thread.ThreadState);
+            threadInfo.AppendLine("Thread Name: " + thread.Name);
+            threadInfo.AppendLine("Thread ID: " + thread.ManagedThreadId);
+            threadInfo.AppendLine("Apartment State: " + thread.GetApartmentState());
+            threadInfo.AppendLine("Background: " + thread.IsBackground);
+            threadInfo.AppendLine("Thread Pool: " + thread.IsThreadPoolThread);
+            threadInfo.AppendLine("Thread Priority: " + thread.Priority);
+            threadInfo.AppendLine("Thread State: " + thread.ThreadState);
 
             var trace = new StackTrace(thread, true);
 
@@ -931,11 +930,11 @@ namespace ErrorReporter
             {
               foreach (StackFrame sf in frames)
               {
-                ib.Append(sf.ToString());
+                threadInfo.Append(sf.ToString());
               }
             }
 
-            ib.AppendLine();
+            threadInfo.AppendLine();
           }
         }
         finally
@@ -951,31 +950,31 @@ namespace ErrorReporter
       // registered.
       ProcessThreadCollection threads = Process.GetCurrentProcess().Threads;
 
-      ib.AppendLine("Running Threads");
+      threadInfo.AppendLine("Running Threads");
       foreach (ProcessThread thread in threads)
       {
         // Mono lists threads it cannot describe as null entries.
         if (thread == null) continue;
-        ib.AppendLine("ThreadID: " + thread.Id);
-        ib.AppendLine("Current Priority: " + thread.CurrentPriority);
-        ib.AppendLine("Base Priority: " + thread.BasePriority);
-        ib.AppendLine("Priority Level: " + thread.PriorityLevel);
-        ib.AppendLine("Start Address: " + thread.StartAddress);
-        ib.AppendLine("Start Time: " + thread.StartTime);
-        ib.AppendLine("Thread State: " + thread.ThreadState);
+        threadInfo.AppendLine("ThreadID: " + thread.Id);
+        threadInfo.AppendLine("Current Priority: " + thread.CurrentPriority);
+        threadInfo.AppendLine("Base Priority: " + thread.BasePriority);
+        threadInfo.AppendLine("Priority Level: " + thread.PriorityLevel);
+        threadInfo.AppendLine("Start Address: " + thread.StartAddress);
+        threadInfo.AppendLine("Start Time: " + thread.StartTime);
+        threadInfo.AppendLine("Thread State: " + thread.ThreadState);
         // ProcessThread.WaitReason is only valid while the thread is in the Wait state and throws
         // otherwise.
         if (thread.ThreadState == System.Diagnostics.ThreadState.Wait)
         {
-          ib.AppendLine("Wait Reason: " + thread.WaitReason);
+          threadInfo.AppendLine("Wait Reason: " + thread.WaitReason);
         }
 
-        ib.AppendLine("Total Processor Time: " + thread.TotalProcessorTime);
-        ib.AppendLine("User Processor Time: " + thread.UserProcessorTime);
-        ib.AppendLine();
+        threadInfo.AppendLine("Total Processor Time: " + thread.TotalProcessorTime);
+        threadInfo.AppendLine("User Processor Time: " + thread.UserProcessorTime);
+        threadInfo.AppendLine();
       }
 
-      return ib;
+      return threadInfo;
     }
 
     private static void WriteProcesses([NotNull] TextWriter writer)
@@ -983,9 +982,9 @@ namespace ErrorReporter
       writer.WriteLine("Running processes:");
       Process[] processes = Process.GetProcesses();
 
-      foreach (Process proccess in processes)
+      foreach (Process process in processes)
       {
-        writer.WriteLine(proccess.ProcessName);
+        writer.WriteLine(process.ProcessName);
       }
 
       writer.WriteLine();
@@ -1009,30 +1008,30 @@ namespace ErrorReporter
       {
         foreach (DictionaryEntry entry in ex.Data)
         {
-          object key = entry.Value;
-          object value = entry.Key;
+          object key = entry.Key;
+          object value = entry.Value;
 
-          if (value == null && key != null)
+          if (key == null && value != null)
           {
             writer.WriteLine("null:");
 
-            var xs = new XmlSerializer(key.GetType());
-            xs.Serialize(writer, key);
+            var xs = new XmlSerializer(value.GetType());
+            xs.Serialize(writer, value);
 
             writer.WriteLine();
           }
 
-          if (value != null && key == null)
+          if (key != null && value == null)
           {
-            writer.WriteLine(value + ": null");
+            writer.WriteLine(key + ": null");
           }
 
-          if (value != null && key != null)
+          if (key != null && value != null)
           {
-            writer.WriteLine(value + ":");
+            writer.WriteLine(key + ":");
 
-            var xs = new XmlSerializer(key.GetType());
-            xs.Serialize(writer, key);
+            var xs = new XmlSerializer(value.GetType());
+            xs.Serialize(writer, value);
 
             writer.WriteLine();
           }
