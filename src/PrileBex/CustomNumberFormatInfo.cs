@@ -40,7 +40,7 @@ namespace PrileBex
 
 			// Trim removes every leading and trailing 'B', so "B8" gives width 8 and 5 becomes
 			// "00000101"; a plain "B" gives no padding.
-			format = format.Trim(new []{'B'});
+			format = format.Trim('B');
 			int length = format.Length == 0 ? 0 : Convert.ToInt32(format);
 
 			string result;

@@ -164,15 +164,15 @@ namespace PrileBex.Collections
          _buffer[GetPreviousIndex()] = item;
       }
 
-      public void PushHead([NotNull] IEnumerable<T> pointList)
+      public void PushHead([NotNull] IEnumerable<T> items)
       {
-         foreach (var item in pointList)
+         foreach (var item in items)
             PushHead(item);
       }
 
-      public void PushTail([NotNull] IEnumerable<T> pointList)
+      public void PushTail([NotNull] IEnumerable<T> items)
       {
-         foreach (var item in pointList)
+         foreach (var item in items)
             PushTail(item);
       }
 
@@ -229,10 +229,10 @@ namespace PrileBex.Collections
          for (int i = index + _tail; i < _tail + count - 1; i++)
          {
             var idx = i % _buffer.Length;
-            var idx1 = idx + 1;
+            var nextIdx = idx + 1;
 
-            idx1 = idx1 >= _buffer.Length ? 0 : idx1;
-            _buffer[idx] = _buffer[idx1];
+            nextIdx = nextIdx >= _buffer.Length ? 0 : nextIdx;
+            _buffer[idx] = _buffer[nextIdx];
          }
 
          // PopHead clears the freed slot to default(T), so references are not kept alive.

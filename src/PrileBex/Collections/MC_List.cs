@@ -16,14 +16,13 @@ namespace PrileBex.Collections
 				// Only an exact List<TInner> stays a list. A subclass or any other IList comes
 				// back as an array. Elements are copied by reference, so reference-type items stay
 				// shared.
-				var output = new List<TInner>(input);
-				return output;
+				return new List<TInner>(input);
 			}
 
-			var output2 = new TInner[input.Count];
+			var output = new TInner[input.Count];
 			for (int i = 0; i < input.Count; i++)
-				output2[i] = input[i];
-			return output2;
+				output[i] = input[i];
+			return output;
 		}
 
 

@@ -36,7 +36,7 @@ namespace PrileBex.Controls
         private void InitializeComponent()
         {
             this.SuspendLayout();
-            this.KeyPress += new KeyPressEventHandler(this.HexTextBox_KeyPress);
+            this.KeyPress += new KeyPressEventHandler(this.RegExTextBox_KeyPress);
             this.ResumeLayout(false);
         }
 
@@ -142,7 +142,7 @@ namespace PrileBex.Controls
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void HexTextBox_KeyPress(object sender, KeyPressEventArgs e)
+        private void RegExTextBox_KeyPress(object sender, KeyPressEventArgs e)
         {
             var keyChar = e.KeyChar;
             var ch = keyChar.ToString();
