@@ -370,8 +370,7 @@ namespace PrileBex.Controls
                 Brush brushInner;
                 if (Enabled)
                 {
-                    Color myInnerColor = mark.ColorInner;
-                    brushInner = new SolidBrush(Color.FromArgb(79, myInnerColor));
+                    brushInner = new SolidBrush(Color.FromArgb(79, mark.ColorInner));
                 }
                 else
                 {
@@ -410,7 +409,7 @@ namespace PrileBex.Controls
 			Invalidate();
 			// This is raised on every release while enabled, even when no mark was hit; with no
 			// active mark the index is -1.
-			OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf<Mark>(_marks,_activeMark)));
+			OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf(_marks,_activeMark)));
 		}
 
         protected override void OnMouseMove(MouseEventArgs e)
@@ -446,22 +445,22 @@ namespace PrileBex.Controls
                         if (e.KeyChar== '+')
                         {
                             SetRangeMinimumValue(_activeMark, _activeMark.RangeMinValue + interval);
-                            OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf<Mark>(_marks, _activeMark)));
+                            OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf(_marks, _activeMark)));
                         }
                         else if (e.KeyChar== '-') {
                             SetRangeMinimumValue(_activeMark, _activeMark.RangeMinValue - interval);
-                            OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf<Mark>(_marks, _activeMark)));
+                            OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf(_marks, _activeMark)));
                         }
                     }
                     else if (_activeMarkType== ActiveMarkType.Right)
                         if (e.KeyChar== '+') {
                             SetRangeMaximumValue(_activeMark, _activeMark.RangeMaxValue + interval);
-                            OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf<Mark>(_marks, _activeMark)));
+                            OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf(_marks, _activeMark)));
                         }
                         else if (e.KeyChar== '-')
                         {
                             SetRangeMaximumValue(_activeMark, _activeMark.RangeMaxValue - interval);
-                            OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf<Mark>(_marks, _activeMark)));
+                            OnRangeChanged(new RangeChangedEventArgs(Array.IndexOf(_marks, _activeMark)));
                         }
                         Invalidate(true);
         }
@@ -625,16 +624,16 @@ namespace PrileBex.Controls
                 // This is the top of the triangles, placed so that their bottom edge lines up with
                 // the bottom of the bar. Example: a bar offset of 28, bar 8 and mark 16 give 20,
                 // so the triangle spans 20 to 36.
-                int YOffset = barYOffset + (_barHeight - _markHeight);
+                int markYOffset = barYOffset + (_barHeight - _markHeight);
                 // Draw Left Mark
                 mark.LeftMarkPoint[0].X = left;
-                mark.LeftMarkPoint[0].Y = YOffset;
+                mark.LeftMarkPoint[0].Y = markYOffset;
                 mark.LeftMarkPoint[1].X = left;
-                mark.LeftMarkPoint[1].Y = YOffset + _markHeight;
+                mark.LeftMarkPoint[1].Y = markYOffset + _markHeight;
                 // The triangle's straight edge sits on the value pixel and its point reaches 7
                 // pixels outward, which stays inside the 16-pixel end margin.
                 mark.LeftMarkPoint[2].X = left - 7;
-                mark.LeftMarkPoint[2].Y = YOffset + _markHeight;
+                mark.LeftMarkPoint[2].Y = markYOffset + _markHeight;
                 g.FillPolygon(brushRange, mark.LeftMarkPoint);
                 g.DrawLine(penShadowDark,
                     mark.LeftMarkPoint[1].X, mark.LeftMarkPoint[1].Y, mark.LeftMarkPoint[2].X, mark.LeftMarkPoint[2].Y);
@@ -651,11 +650,11 @@ namespace PrileBex.Controls
 
                 // Draw Right Mark
                 mark.RightMarkPoint[0].X = right;
-                mark.RightMarkPoint[0].Y = YOffset;
+                mark.RightMarkPoint[0].Y = markYOffset;
                 mark.RightMarkPoint[1].X = right;
-                mark.RightMarkPoint[1].Y = YOffset + _markHeight;
+                mark.RightMarkPoint[1].Y = markYOffset + _markHeight;
                 mark.RightMarkPoint[2].X = right + 7;
-                mark.RightMarkPoint[2].Y = YOffset + _markHeight;
+                mark.RightMarkPoint[2].Y = markYOffset + _markHeight;
                 g.FillPolygon(brushRange, mark.RightMarkPoint);
                 g.DrawLine(penShadowDark,
                     mark.RightMarkPoint[0].X, mark.RightMarkPoint[0].Y, mark.RightMarkPoint[2].X, mark.RightMarkPoint[2].Y);
@@ -679,7 +678,7 @@ namespace PrileBex.Controls
                 g.DrawString(mark.RangeMinValue.ToString(), f, brushFont,
                            left, tickYOffset + _tickHeight, format);
                 g.DrawString(mark.RangeMaxValue.ToString(), f, brushFont,
-                           right, YOffset - f.Height, format);
+                           right, markYOffset - f.Height, format);
             }            
             else
             {
@@ -688,15 +687,15 @@ namespace PrileBex.Controls
                 GetTickOffsetVertical(barYOffset, out tickYOffset, out tickYOffset2);
                 // This centres the triangles across the bar, whose centre is at barYOffset -
                 // barHeight / 2.
-                int YOffset = barYOffset - _barHeight / 2 - _markHeight / 2;
+                int markYOffset = barYOffset - _barHeight / 2 - _markHeight / 2;
 
                 // Draw Left Mark
                 mark.LeftMarkPoint[0].Y = left;
-                mark.LeftMarkPoint[0].X = YOffset;
+                mark.LeftMarkPoint[0].X = markYOffset;
                 mark.LeftMarkPoint[1].Y = left;
-                mark.LeftMarkPoint[1].X = YOffset + _markHeight;
+                mark.LeftMarkPoint[1].X = markYOffset + _markHeight;
                 mark.LeftMarkPoint[2].Y = left - 7;
-                mark.LeftMarkPoint[2].X = YOffset + _markHeight;
+                mark.LeftMarkPoint[2].X = markYOffset + _markHeight;
                 g.FillPolygon(brushRange, mark.LeftMarkPoint);
                 g.DrawLine(penShadowDark,
                     mark.LeftMarkPoint[1].X, mark.LeftMarkPoint[1].Y, mark.LeftMarkPoint[2].X, mark.LeftMarkPoint[2].Y);
@@ -714,11 +713,11 @@ namespace PrileBex.Controls
                 }
                 // Draw Right Mark
                 mark.RightMarkPoint[0].Y = right;
-                mark.RightMarkPoint[0].X = YOffset;
+                mark.RightMarkPoint[0].X = markYOffset;
                 mark.RightMarkPoint[1].Y = right;
-                mark.RightMarkPoint[1].X = YOffset + _markHeight;
+                mark.RightMarkPoint[1].X = markYOffset + _markHeight;
                 mark.RightMarkPoint[2].Y = right + 7;
-                mark.RightMarkPoint[2].X = YOffset + _markHeight;
+                mark.RightMarkPoint[2].X = markYOffset + _markHeight;
                 g.FillPolygon(brushRange, mark.RightMarkPoint);
                 g.DrawLine(penShadowDark,
                     mark.RightMarkPoint[0].X, mark.RightMarkPoint[0].Y, mark.RightMarkPoint[2].X, mark.RightMarkPoint[2].Y);
@@ -778,16 +777,16 @@ namespace PrileBex.Controls
 			}
 		}
 
-        private void DrawVerticalBar(Graphics g, int h, Pen penShadowDark, Brush brushShadowLight, Brush brushShadowDark, int baryoff)
+        private void DrawVerticalBar(Graphics g, int h, Pen penShadowDark, Brush brushShadowLight, Brush brushShadowDark, int barYOffset)
 		{
 			int tickYOffset, tickYOffset2;
-			GetTickOffsetVertical(baryoff, out tickYOffset, out tickYOffset2);
+			GetTickOffsetVertical(barYOffset, out tickYOffset, out tickYOffset2);
 			// dark shadow
-            g.FillRectangle(brushShadowDark, baryoff - _barHeight, 0, _barHeight , sizeShadow);
-			g.FillRectangle(brushShadowDark, baryoff - _barHeight, 0, sizeShadow, h - sizeShadow);
+            g.FillRectangle(brushShadowDark, barYOffset - _barHeight, 0, _barHeight , sizeShadow);
+			g.FillRectangle(brushShadowDark, barYOffset - _barHeight, 0, sizeShadow, h - sizeShadow);
 			// light shadow
-            g.FillRectangle(brushShadowLight, baryoff, 0, sizeShadow, h - sizeShadow);
-            g.FillRectangle(brushShadowLight, baryoff - _barHeight, h - sizeShadow, _barHeight , sizeShadow);
+            g.FillRectangle(brushShadowLight, barYOffset, 0, sizeShadow, h - sizeShadow);
+            g.FillRectangle(brushShadowLight, barYOffset - _barHeight, h - sizeShadow, _barHeight , sizeShadow);
 
 			// With one division or fewer no ticks are drawn; this also guards the division below.
 			if (_numAxisDivision <= 1) return;
@@ -866,12 +865,11 @@ namespace PrileBex.Controls
 
         private void DrawActiveMarkVertical(Graphics g, Pen penShadowLight, Pen penShadowDark, IList<Point> points)
 		{
-			int three = points[0].X + _markHeight / 2 ;
+			int gripStart = points[0].X + _markHeight / 2 ;
 			int mid = Avg(points[0].Y, points[2].Y) ;
-            Point P2 = points[0];
-            int four = P2.X + 3 * _markHeight / 4 ;
-			g.DrawLine( penShadowLight, three , mid , four , mid  );
-			g.DrawLine( penShadowDark, three , mid + 1, four , mid + 1) ;
+            int gripEnd = points[0].X + 3 * _markHeight / 4 ;
+			g.DrawLine( penShadowLight, gripStart , mid , gripEnd , mid  );
+			g.DrawLine( penShadowDark, gripStart , mid + 1, gripEnd , mid + 1) ;
 		}
 
         private void DrawActiveMarkHorizontal(Graphics g, Pen penShadowLight, Pen penShadowDark, IList<Point> points)
@@ -879,11 +877,10 @@ namespace PrileBex.Controls
 			// The grip runs through the middle of the triangle, from half to three quarters of the
 			// mark height. The light line next to the dark one gives an etched look.
 			int mid = Avg(points[0].X, points[2].X);
-			int three = points[0].Y + _markHeight/2 ;
-            Point P2 = points[0];
-            int four = P2.Y + 3 * _markHeight / 4 ;
-			g.DrawLine(penShadowLight, mid - 1, three, mid - 1, four);
-			g.DrawLine(penShadowDark , mid , three, mid, four  ) ;
+			int gripStart = points[0].Y + _markHeight/2 ;
+            int gripEnd = points[0].Y + 3 * _markHeight / 4 ;
+			g.DrawLine(penShadowLight, mid - 1, gripStart, mid - 1, gripEnd);
+			g.DrawLine(penShadowDark , mid , gripStart, mid, gripEnd  ) ;
 		}
 
         private void OnMouseDown( MouseEventArgs e, Mark mark )
@@ -895,7 +892,7 @@ namespace PrileBex.Controls
 			// the same way a later mark wins over an earlier one. The triangles are the points
 			// stored by the last paint, so before the first paint each is an empty box at the
 			// origin and no hit succeeds.
-			if ( boundingRect.Contains((float)e.X, (float)e.Y))
+			if ( boundingRect.Contains(e.X, e.Y))
 			{
 				Capture = true;
 				_movingMark= ActiveMarkType.Left ;
@@ -904,7 +901,7 @@ namespace PrileBex.Controls
 				_activeMark = mark;
                 Invalidate(true);
 			}
-			if (boundingRect2.Contains((float)e.X, (float)e.Y))
+			if (boundingRect2.Contains(e.X, e.Y))
 			{
 				Capture = true;
 				_movingMark= ActiveMarkType.Right;
@@ -920,7 +917,7 @@ namespace PrileBex.Controls
 			if (!Enabled) return;
 			RectangleF boundingRect = GetBoundingRectangle( mark.LeftMarkPoint );
 			RectangleF boundingRect2 = GetBoundingRectangle( mark.RightMarkPoint );
-			if (boundingRect.Contains((float)e.X, (float)e.Y) || boundingRect2.Contains((float)e.X, (float)e.Y))
+			if (boundingRect.Contains(e.X, e.Y) || boundingRect2.Contains(e.X, e.Y))
 				Cursor=_orientationBar ==  RangeBarOrientation.Horizontal ? Cursors.SizeWE : Cursors.SizeNS;
             // Only the mark grabbed on mouse down follows the pointer. RangeChanging fires on
             // every move, and RangeChanged only on release.
@@ -946,25 +943,23 @@ namespace PrileBex.Controls
 
         private double PixelToRange(int pixel, double interval)
         {
-            int W;
+            int length;
             if (_orientationBar == RangeBarOrientation.Horizontal)
             {
-                W = Width;
+                length = Width;
             }
             else
             {
-                W = Height;
+                length = Height;
             }
-            int width = W - MarkWidth * 2 - sizeShadow * 2;
+            int width = length - MarkWidth * 2 - sizeShadow * 2;
             // This is the inverse of RangeToPixel, snapped to a multiple of interval counted from
             // zero, not from Minimum. Example: Width 344, range 0..10, interval 0.5, pixel 180: 10
             // * 164 / 312 = 5.26, divided by 0.5 is 10.51, which rounds to 11 and returns 5.5. The
             // result may fall outside the range; the setters clamp it.
-            double Pixel = (Minimum + (Maximum - Minimum) * (double)(pixel - RangeToPixel(Minimum)) / width) / interval;
+            double steps = (Minimum + (Maximum - Minimum) * (double)(pixel - RangeToPixel(Minimum)) / width) / interval;
             // Math.Round rounds exact halves to the even neighbour.
-            double roudedPixel = Math.Round(Pixel, 0);
-            double double1 = roudedPixel * interval;
-            return double1;
+            return Math.Round(steps, 0) * interval;
         }
 
 
@@ -975,22 +970,20 @@ namespace PrileBex.Controls
         /// </summary>
         private int RangeToPixel(double range)
         {
-            int hw;
+            int length;
             if (_orientationBar == RangeBarOrientation.Horizontal)
             {
-                hw = Width;
+                length = Width;
             }
             else
             {
-                hw = Height;
+                length = Height;
             }
-            int width = hw - MarkWidth * 2 - sizeShadow * 2;
+            int width = length - MarkWidth * 2 - sizeShadow * 2;
             // Example: Width 344, Minimum 0, Maximum 10 gives a track of 344 - 30 - 2 = 312
             // pixels, so the value 5 lands at 16 + 156 = 172.
-            double doublePixel = (width) * (range - Minimum) / (Maximum - Minimum);
-            double roundedPixel = Math.Round(doublePixel, 0);
-            int int1 = MarkWidth + sizeShadow + (int)roundedPixel;
-            return int1;
+            double pixel = width * (range - Minimum) / (Maximum - Minimum);
+            return MarkWidth + sizeShadow + (int)Math.Round(pixel, 0);
         }
 		#endregion
 	}
