@@ -151,7 +151,7 @@ namespace Monitor_Control
         private void SetHighPriority()
         {
             _usb.SetPriority(System.Diagnostics.ProcessPriorityClass.High);
-            _priorityTimer.Change(PRIORITY_TIMER_PERIOD, -1);
+            _priorityTimer.Change(PRIORITY_TIMER_PERIOD, System.Threading.Timeout.Infinite);
         }
 
         private void PriorityTimer_Tick(object state)

@@ -112,7 +112,7 @@ namespace Weldelix.Hardware
         /// Keyed by channel index from 0; the acquisition thread enqueues under lock(_data), so
         /// readers should lock the same object.
         /// </summary>
-        private Dictionary<int, System.Collections.Generic.Queue<double>> _data;
+        private Dictionary<int, Queue<double>> _data;
         private TypeSafeThread _dataAcquisitionThread;
         private uint _maxNumberReports;
 
@@ -131,7 +131,7 @@ namespace Weldelix.Hardware
             get { return _productID; }
         }
 
-        public Dictionary<int, System.Collections.Generic.Queue<double>> Data
+        public Dictionary<int, Queue<double>> Data
         {
             get { return _data; }
         }
@@ -272,10 +272,10 @@ namespace Weldelix.Hardware
         /// </summary>
         public void StartAcquireData(int numberChannels)
         {
-            _data = new Dictionary<int, System.Collections.Generic.Queue<double>>();
+            _data = new Dictionary<int, Queue<double>>();
             for (int i = 0; i < numberChannels; i++)
             {
-                _data.Add(i, new System.Collections.Generic.Queue<double>());
+                _data.Add(i, new Queue<double>());
             }
             // The process is raised to High priority only when there are channels; StopAcquireData
             // restores Normal.
@@ -357,10 +357,8 @@ namespace Weldelix.Hardware
                     {
                         for (int channel = 0; channel < numberChannels; channel++)
                         {
-                            foreach (double t in readings[channel])
+                            foreach (double reading in readings[channel])
                             {
-                                double reading = t;
-
                                 // Channel 2 keeps every sample; other channels keep only
                                 // even-numbered samples, halving their rate.
                                 if (channel == 2 || start[channel] % 2 == 0) _data[channel].Enqueue(reading);
@@ -393,7 +391,7 @@ namespace Weldelix.Hardware
                 }
 
                 var response = (Responses)inputReportBuffer[1];
-                var status = (Status)(inputReportBuffer[2]);
+                var status = (Status)inputReportBuffer[2];
                 // Bytes 3 to 6 read as a little-endian packet counter.
                 int packetCnt = ConversionUtils.ToInt32(inputReportBuffer, Endian.LittleEndian, 3);
                 if ((response == Responses.RES_ID_ADC_DATA) && (status == Status.RC_SUCCESS))
@@ -443,7 +441,6 @@ namespace Weldelix.Hardware
                     OnBadLicenseKey(inputReportBuffer);
                 }
             }
-            else return result;
             return result;
         }
 
