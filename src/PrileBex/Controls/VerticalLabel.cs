@@ -41,36 +41,34 @@ namespace PrileBex.Controls
         protected override void OnPaint(PaintEventArgs pe)
         {
             var backColor = BackColor;
-            var p = new Pen(backColor, 0);
+            var pen = new Pen(backColor, 0);
             var brush = new SolidBrush(backColor);
             var brushFore = new SolidBrush(ForeColor);
 
             // Draw the region
             base.OnPaint(pe);
-            pe.Graphics.DrawRectangle(p, 0, 0, Width, Height);
+            pe.Graphics.DrawRectangle(pen, 0, 0, Width, Height);
             // Fills the whole client area with BackColor before the text is drawn.
             pe.Graphics.FillRectangle(brush, 0, 0, Width, Height);
             if (TextDrawDirection == DrawDirection.BottomUp)
             {
-                var x = (float)Height;
                 // Moves the origin to the bottom-left corner and turns the x axis upward, so text
                 // at (0,0) reads from the bottom edge up. For example, Height 100 puts the origin
                 // at (0,100).
-                pe.Graphics.TranslateTransform(0f, x);
+                pe.Graphics.TranslateTransform(0f, Height);
                 pe.Graphics.RotateTransform(270);
                 pe.Graphics.DrawString(Text, Font, brushFore, 0, 0);
             }
             else
             {
-                var x = (float)Width;
                 // Moves the origin to the top-right corner and turns the x axis downward; the
                 // glyphs then extend leftward, into the control.
-                pe.Graphics.TranslateTransform(x, 0f);
+                pe.Graphics.TranslateTransform(Width, 0f);
                 pe.Graphics.RotateTransform(90);
                 pe.Graphics.DrawString(
                     Text, Font, brushFore, 0, 0, StringFormat.GenericTypographic);
             }
-            p.Dispose();
+            pen.Dispose();
             brush.Dispose();
             brushFore.Dispose();
         }
@@ -86,10 +84,10 @@ namespace PrileBex.Controls
             // Reading Handle creates the window if it does not exist yet.
             using (Graphics g = Graphics.FromHwnd(Handle))
             {
-                SizeF theSizeOfString = g.MeasureString(Text, Font, new Point(0, 0), StringFormat.GenericTypographic);
+                SizeF textSize = g.MeasureString(Text, Font, new Point(0, 0), StringFormat.GenericTypographic);
                 // Width and height are swapped because the text is drawn rotated. For example, a
                 // string of 60×14 with no padding gives Size(14, 60).
-                return new Size((int)theSizeOfString.Height + Padding.Right, (int)theSizeOfString.Width + Padding.Top);
+                return new Size((int)textSize.Height + Padding.Right, (int)textSize.Width + Padding.Top);
             }
         }
         /// <summary>

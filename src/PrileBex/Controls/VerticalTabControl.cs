@@ -114,12 +114,11 @@ namespace PrileBex.Controls
             using (var brush = new SolidBrush(BackColor))
                 e.Graphics.FillRectangle(brush, e.Bounds);
 
-            int idx = e.Index;
             // The text starts at the left edge of the tab and is centred vertically.
             using (var sf = new StringFormat {Alignment = StringAlignment.Near, LineAlignment = StringAlignment.Center})
             {
                 // The text is drawn in black whatever ForeColor is set to.
-                e.Graphics.DrawString(TabPages[idx].Text, e.Font, Brushes.Black, e.Bounds, sf);
+                e.Graphics.DrawString(TabPages[e.Index].Text, e.Font, Brushes.Black, e.Bounds, sf);
             }
         }
         /// <summary>
