@@ -24,8 +24,7 @@ namespace PrileBex.Controls
                 return DefaultSize;
             }
 
-            Rectangle displayRect = Owner.DisplayRectangle;
-            int width = displayRect.Width;
+            int width = Owner.DisplayRectangle.Width;
             if (Owner.OverflowButton.Visible)
             {
                 // Keeps room for the overflow button so the labels do not cover it.

@@ -512,8 +512,8 @@ namespace Weldelix.Hardware
         /// </summary>
         public void SendCommand(byte[] command )
         {
-            int readBytesLength;
-            NativeMethods.WriteFile(_writeHandle, command, ENDPOINT_SIZE, out readBytesLength, IntPtr.Zero);
+            int bytesWritten;
+            NativeMethods.WriteFile(_writeHandle, command, ENDPOINT_SIZE, out bytesWritten, IntPtr.Zero);
         }
     }
 }
