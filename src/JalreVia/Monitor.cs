@@ -84,6 +84,7 @@ namespace JalreVia
             else
             {
                 _weldelixTimer.Stop();
+                HideToolbarIcon();
                 System.Environment.Exit(0);
             }
         }
@@ -120,7 +121,10 @@ namespace JalreVia
             // A visible window keeps the process alive even after Weldelix has stopped. It exits
             // only when both are false.
             if (!IsWeldelixRunning && !Visible)
+            {
+                HideToolbarIcon();
                 System.Environment.Exit(0);
+            }
         }
 
         internal static bool IsWeldelixRunning

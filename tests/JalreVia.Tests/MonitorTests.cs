@@ -247,6 +247,7 @@ namespace JalreVia.Tests
                 bool ended = monitor.WaitForExit(15000);
                 if (!ended) monitor.Kill();
                 Assert.True(ended);
+                Assert.Equal(0, monitor.ExitCode);
             }
         }
     }
